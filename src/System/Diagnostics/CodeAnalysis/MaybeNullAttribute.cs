@@ -1,0 +1,13 @@
+using System;
+
+namespace System.Diagnostics.CodeAnalysis
+{
+    /// <summary>
+    /// Nullable-analysis attribute absent from .NET Framework 4.8; the compiler matches it by name.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter | AttributeTargets.ReturnValue, Inherited = false)]
+    sealed class MaybeNullAttribute : Attribute
+    {
+        public MaybeNullAttribute() { }
+    }
+}
