@@ -1,6 +1,3 @@
-using Jotunn.Configs;
-using Jotunn.Entities;
-using Jotunn.Managers;
 using Integration;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,16 +1,16 @@
 using System.Collections.Generic;
 using BepInEx.Configuration;
-using Integration.Talents.Berserker.Effects;
-using Integration.Talents.Bulwark;
-using Integration.Talents.Cultist;
-using Integration.Talents.Cultist.Effects;
-using Integration.Talents.Hunter;
-using Integration.Talents.Hunter.Effects;
-using Integration.Talents.Valkyrie;
-using Integration.Talents.Warcaller;
-using Integration.Talents.Warcaller.Effects;
-using Integration.Talents.Warrior;
-using Integration.Talents.Warrior.Effects;
+using Talents.Berserker.Effects;
+using Talents.Bulwark;
+using Talents.Cultist;
+using Talents.Cultist.Effects;
+using Talents.Hunter;
+using Talents.Hunter.Effects;
+using Talents.Valkyrie;
+using Talents.Warcaller;
+using Talents.Warcaller.Effects;
+using Talents.Warrior;
+using Talents.Warrior.Effects;
 using M2Core.UI;
 using UnityEngine;
 

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using BepInEx.Configuration;
 using HarmonyLib;
-using Integration.Talents.Bulwark;
-using Integration.Talents.Valkyrie;
-using Integration.Talents.Warcaller;
-using Integration.Talents.Warrior;
+using Talents.Bulwark;
+using Talents.Valkyrie;
+using Talents.Warcaller;
+using Talents.Warrior;
 
 namespace Integration
 {

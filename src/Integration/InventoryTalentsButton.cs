@@ -8,9 +8,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using TalentTree;
-using UI = global::TalentTree.UI;
-using Core = global::TalentTree.Core;
-using Balance = global::TalentTree.Balance;
 using BepInEx.Configuration;
 
 namespace Integration

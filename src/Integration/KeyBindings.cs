@@ -2,9 +2,6 @@ using System;
 using BepInEx.Configuration;
 using UnityEngine;
 using HarmonyLib;
-using Core = global::TalentTree.Core;
-using Balance = global::TalentTree.Balance;
-using UI = global::TalentTree.UI;
 
 namespace Integration
 {

@@ -3,9 +3,6 @@ using HarmonyLib;
 using UnityEngine;
 using System.Collections.Generic;
 using BepInEx.Configuration;
-using UI = global::TalentTree.UI;
-using Core = global::TalentTree.Core;
-using Balance = global::TalentTree.Balance;
 
 namespace Integration
 {

@@ -1,8 +1,6 @@
 using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
-using Core = global::TalentTree.Core;
-using Balance = global::TalentTree.Balance;
 
 namespace Integration
 {

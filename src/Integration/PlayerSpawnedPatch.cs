@@ -1,6 +1,5 @@
 using HarmonyLib;
 using UnityEngine;
-using Core = global::TalentTree.Core;
 
 namespace Integration
 {

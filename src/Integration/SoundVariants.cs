@@ -3,9 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using TalentTree;
-using Balance = global::TalentTree.Balance;
-using Core = global::TalentTree.Core;
-using UI = global::TalentTree.UI;
 
 namespace Integration
 {

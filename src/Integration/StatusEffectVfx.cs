@@ -87,7 +87,7 @@ internal static class StatusEffectVfx
                 // A prefab without a ZNetView would not replicate, so it is skipped.
                 continue;
             }
-            SeldaTra.Content.Prefabs.Register(vfx);
+            M2Core.Content.Prefabs.Register(vfx);
         }
     }
 

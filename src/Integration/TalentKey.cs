@@ -1,6 +1,5 @@
 using BepInEx.Configuration;
 using UnityEngine;
-using UI = global::TalentTree.UI;
 
 namespace Integration
 {

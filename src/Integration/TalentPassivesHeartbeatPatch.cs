@@ -1,7 +1,5 @@
 using HarmonyLib;
 using UnityEngine;
-using Core = global::TalentTree.Core;
-using Balance = global::TalentTree.Balance;
 
 namespace Integration
 {

@@ -35,7 +35,7 @@ internal static class ValheimMaterials
             // The subscription is made once, on the first Track. Every later raise of the event
             // re-applies all tracked prefabs.
             _subscribed = true;
-            SeldaTra.Content.GameData.VanillaPrefabsReady += ApplyAll;
+            M2Core.Content.GameData.VanillaPrefabsReady += ApplyAll;
         }
 
         // Once vanilla prefabs are ready, newly tracked prefabs are resolved at once instead of
@@ -90,7 +90,7 @@ internal static class ValheimMaterials
         var name = placeholder.name.Substring(PlaceholderPrefix.Length);
         // The suffix is optional. A name without it is looked up as it stands.
         if (name.EndsWith(MaterialSuffix)) name = name.Substring(0, name.Length - MaterialSuffix.Length);
-        var real = SeldaTra.Assets.AssetLookup.Find<Material>(name);
+        var real = M2Core.Assets.AssetLookup.Find<Material>(name);
         if (real != null) return real;
         // Warn once per missing material; the placeholder stays.
         if (_warnedMissing.Add(name))

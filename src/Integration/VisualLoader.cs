@@ -27,7 +27,7 @@ namespace Integration
             // map empty, so a later call tries the load again.
             if (_prefabs.Count > 0) return;
 
-            var bundle = SeldaTra.Assets.EmbeddedResources.LoadBundle(
+            var bundle = M2Core.Assets.EmbeddedResources.LoadBundle(
                 Assembly.GetExecutingAssembly(), "talenttree_vfx");
             if (bundle == null)
             {

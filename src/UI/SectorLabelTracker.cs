@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Core;
-using SeldaTra.Assets;
-using SeldaTra.UI;
+using M2Core.Assets;
+using M2Core.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

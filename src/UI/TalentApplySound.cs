@@ -1,4 +1,4 @@
-using SeldaTra.Assets;
+using M2Core.Assets;
 using UnityEngine;
 
 namespace UI

@@ -1,4 +1,4 @@
-using SeldaTra.UI;
+using M2Core.UI;
 using Talents;
 using TMPro;
 using UnityEngine;

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Core;
 using Core.Builds;
-using SeldaTra.UI;
+using M2Core.UI;
 
 namespace UI
 {

@@ -1,5 +1,5 @@
 using Core;
-using SeldaTra.UI;
+using M2Core.UI;
 
 namespace UI
 {

@@ -159,7 +159,7 @@ internal sealed class TalentWindowView
         Vector2 panelSize = new Vector2(1920f * fillRatio, 1080f * fillRatio);
         panelSize.x = Mathf.Max(panelSize.x, 800f);
         panelSize.y = Mathf.Max(panelSize.y, 500f);
-        Root = UiFactory.CreateRoot("TalentWheel_Root", SeldaTra.UI.UiRoot.Front, false);
+        Root = UiFactory.CreateRoot("TalentWheel_Root", M2Core.UI.UiRoot.Front, false);
         Panel = UiFactory.CreateWoodPanelCenter(Root.transform, "TalentWheel_Panel", Vector2.zero, panelSize, false);
         PanelRect = Panel.GetComponent<RectTransform>();
         // Catches clicks on the panel's backdrop so they don't fall through to the world behind

@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
-using TalentTree.Core;
-using TalentTree.Core.Builds;
-using TalentTree.Integration;
-using SeldaTra.UI;
-using SeldaTra.Input;
+using Core;
+using Core.Builds;
+using Integration;
+using M2Core.UI;
+using M2Core.Input;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
 
-namespace TalentTree.UI
+namespace UI
 {
     // One of the Tree's side panels: the saved builds, with the top row of actions and the list they act on.
     internal sealed class BuildsPanelView

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Core;
 using HarmonyLib;
-using Talents.Integration;
+using Integration;
 using Talents.Shared;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Talents.Integration;
+using Integration;
 using Talents.Shared;
 
 namespace Talents.Bulwark;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using HarmonyLib;
-using Talents.Core;
+using Core;
 using UnityEngine;
 
 namespace Talents.Hunter

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using HarmonyLib;
-using Talents.Core;
+using Core;
 using Talents.Shared;
 using UnityEngine;
 

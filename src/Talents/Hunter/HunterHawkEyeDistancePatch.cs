@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 using HarmonyLib;
 using UnityEngine;
 using Talents.Shared;
-using Talents.Core;
+using Core;
 
 namespace Talents.Hunter;
 

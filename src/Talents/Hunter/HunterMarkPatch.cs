@@ -1,6 +1,6 @@
 using HarmonyLib;
-using Talents.Core;
-using Talents.Integration;
+using Core;
+using Integration;
 using Talents.Shared;
 using UnityEngine;
 

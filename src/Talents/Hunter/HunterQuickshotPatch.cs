@@ -1,7 +1,7 @@
 using HarmonyLib;
-using Talents.Core;
+using Core;
 using UnityEngine;
-using Talents.Integration;
+using Integration;
 using Talents.Shared;
 
 namespace Talents.Hunter;

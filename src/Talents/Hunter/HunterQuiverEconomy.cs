@@ -1,7 +1,7 @@
 using HarmonyLib;
 using UnityEngine;
-using Talents.Core;
-using Talents.Integration;
+using Core;
+using Integration;
 using Talents.Shared;
 
 namespace Talents.Hunter;

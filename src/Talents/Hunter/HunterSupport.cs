@@ -1,6 +1,6 @@
 using HarmonyLib;
 using Jotunn.Managers;
-using Talents.Core;
+using Core;
 using UnityEngine;
 using SE_HunterHitAndRun = Talents.Hunter.SE_HunterHitAndRun;
 

@@ -1,5 +1,5 @@
-using Talents.Core;
-using Talents.Integration;
+using Core;
+using Integration;
 using UnityEngine;
 
 namespace Talents.Hunter

@@ -1,6 +1,6 @@
 using UnityEngine;
-using Talents.Core;
-using Talents.Integration;
+using Core;
+using Integration;
 using Talents.Shared;
 
 namespace Talents.Hunter;

@@ -1,4 +1,4 @@
-using Talents.Integration;
+using Integration;
 
 namespace Talents.Shared;
 

@@ -1,5 +1,5 @@
 using HarmonyLib;
-using Talents.Core;
+using Core;
 
 namespace Talents.Shared
 {

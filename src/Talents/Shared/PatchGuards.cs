@@ -1,5 +1,5 @@
 using BepInEx.Configuration;
-using Talents.Core;
+using Core;
 
 namespace Talents.Shared
 {

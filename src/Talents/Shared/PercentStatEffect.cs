@@ -1,6 +1,6 @@
 using BepInEx.Configuration;
 using BepInEx.Logging;
-using Talents.Core;
+using Core;
 using UnityEngine;
 
 namespace Talents.Shared

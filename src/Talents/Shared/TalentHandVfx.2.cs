@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using HarmonyLib;
-using Talents.Integration;
+using Integration;
 using UnityEngine;
 
 namespace Talents.Shared

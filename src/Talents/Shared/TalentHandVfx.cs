@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using HarmonyLib;
 using UnityEngine;
 using TalentTree;
-using Talents.Integration;
+using Integration;
 
 namespace Talents.Shared;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Talents.Core;
+using Core;
 
 namespace Talents.Shared;
 

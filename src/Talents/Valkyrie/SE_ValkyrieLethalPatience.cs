@@ -1,5 +1,5 @@
 using Integration;
-using SeldaTra.UI;
+using M2Core.UI;
 using Talents.Shared;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
-using Talents.Integration;
-using Core = Talents.Core;
+using Integration;
 using Talents.Shared;
 
 namespace Talents.Valkyrie

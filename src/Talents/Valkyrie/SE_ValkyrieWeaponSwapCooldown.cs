@@ -1,4 +1,4 @@
-using Talents.Integration;
+using Integration;
 using Talents.Shared;
 
 namespace Talents.Valkyrie

@@ -1,8 +1,7 @@
 using System.Runtime.CompilerServices;
 using HarmonyLib;
-using Talents.Integration;
+using Integration;
 using Talents.Shared;
-using Core = Talents.Core;
 
 namespace Talents.Valkyrie
 {

@@ -1,4 +1,3 @@
-using Core = Talents.Core;
 using UnityEngine;
 
 namespace Talents.Valkyrie

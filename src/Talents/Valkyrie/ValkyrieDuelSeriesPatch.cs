@@ -1,7 +1,6 @@
 using HarmonyLib;
 using Talents.Shared;
 using UnityEngine;
-using Core = Talents.Core;
 
 namespace Talents.Valkyrie
 {

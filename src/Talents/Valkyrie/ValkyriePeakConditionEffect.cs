@@ -1,4 +1,3 @@
-using Core = Talents.Core;
 using Talents.Shared;
 using UnityEngine;
 

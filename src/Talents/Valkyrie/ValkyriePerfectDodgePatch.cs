@@ -1,5 +1,4 @@
 using HarmonyLib;
-using Core = Talents.Core;
 
 namespace Talents.Valkyrie
 {

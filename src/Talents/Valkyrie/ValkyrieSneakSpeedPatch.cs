@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Reflection.Emit;
 using HarmonyLib;
 using UnityEngine;
-using Core = Talents.Core;
 using Talents.Shared;
 
 namespace Talents.Valkyrie

@@ -1,7 +1,6 @@
 using Talents.Shared;
 using Valheim.SettingsGui;
 using static UnityEngine.GraphicsBuffer;
-using Core = Talents.Core;
 
 namespace Talents.Valkyrie
 {

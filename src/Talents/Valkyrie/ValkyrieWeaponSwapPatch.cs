@@ -1,6 +1,5 @@
 using HarmonyLib;
 using UnityEngine;
-using Core = Talents.Core;
 
 namespace Talents.Valkyrie
 {

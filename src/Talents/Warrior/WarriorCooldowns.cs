@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using HarmonyLib;
-using Talents.Core;
-using Talents.Integration;
+using Core;
+using Integration;
 using Talents.Shared;
 using UnityEngine;
 

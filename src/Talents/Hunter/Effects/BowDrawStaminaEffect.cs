@@ -1,4 +1,4 @@
-using Talents.Core;
+using Core;
 using UnityEngine;
 
 namespace Talents.Hunter.Effects;

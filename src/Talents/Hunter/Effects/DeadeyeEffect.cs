@@ -1,4 +1,4 @@
-using Talents.Core;
+using Core;
 
 namespace Talents.Hunter.Effects;
 

@@ -1,5 +1,5 @@
 using Balance;
-using SeldaTra.UI;
+using M2Core.UI;
 using Talents.Shared;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection.Emit;
 using HarmonyLib;
-using Talents.Core;
+using Core;
 using Talents.Shared;
 using Talents.Warcaller;
 using Talents.Warcaller.Effects;

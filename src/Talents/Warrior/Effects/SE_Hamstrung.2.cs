@@ -1,4 +1,4 @@
-using Talents.Integration;
+using Integration;
 using Talents.Shared;
 using UnityEngine;
 
@@ -18,10 +18,10 @@ public class SE_Hamstrung : SE_Stats
         m_name = "$tt_warrior_hamstrung_name";
         m_tooltip = "$tt_warrior_hamstrung_desc";
         m_ttl = Duration;
-        m_icon = Talents.Integration.IconRegistry.Get("warrior.hamstring");
-        m_startEffects = Talents.Integration.StatusEffectVfx.StartEffects("vfx_warrior_hamstrung");
+        m_icon = Integration.IconRegistry.Get("warrior.hamstring");
+        m_startEffects = Integration.StatusEffectVfx.StartEffects("vfx_warrior_hamstrung");
         base.Setup(character);
-        Talents.Integration.HealthBarStatusEffects.SyncActive(character, Hash, true);
+        Integration.HealthBarStatusEffects.SyncActive(character, Hash, true);
     }
 
     public override void Stop()
@@ -29,7 +29,7 @@ public class SE_Hamstrung : SE_Stats
         // The armor debuff is published as 0 on stop, so the creature's armor comes back when the
         // effect ends.
         Balance.CreatureArmor.PublishDebuff(m_character, Balance.CreatureArmor.HamstringDebuffKey, 0f);
-        Talents.Integration.HealthBarStatusEffects.SyncActive(m_character, Hash, false);
+        Integration.HealthBarStatusEffects.SyncActive(m_character, Hash, false);
         base.Stop();
     }
 

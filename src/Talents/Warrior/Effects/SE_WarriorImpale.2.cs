@@ -12,16 +12,16 @@ namespace Talents.Warrior.Effects {
             // Lasts four seconds and ticks once per second, so a fresh application deals at most
             // four ticks before it expires.
             m_ttl = 4f;
-            m_icon = Talents.Integration.IconRegistry.Get("warrior.master_at_arms");
+            m_icon = Integration.IconRegistry.Get("warrior.master_at_arms");
             m_healthPerTick = 0f;
             m_tickInterval = 1f;
             m_healthPerTickMinHealthPercentage = 0f;
-            m_tickEffect = Talents.Integration.StatusEffectVfx.Valheim("vfx_BloodHit");
+            m_tickEffect = Integration.StatusEffectVfx.Valheim("vfx_BloodHit");
             foreach (var ed in m_tickEffect.m_effectPrefabs)
                 ed.m_randomRotation = true;
 
             base.Setup(character);
-            Talents.Integration.HealthBarStatusEffects.SyncActive(character, Hash, true);
+            Integration.HealthBarStatusEffects.SyncActive(character, Hash, true);
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace Talents.Warrior.Effects {
         /// affected character.
         /// </summary>
         public override void Stop() {
-            Talents.Integration.HealthBarStatusEffects.SyncActive(m_character, Hash, false);
+            Integration.HealthBarStatusEffects.SyncActive(m_character, Hash, false);
             base.Stop();
         }
 
