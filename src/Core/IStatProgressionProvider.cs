@@ -15,8 +15,13 @@ namespace Core
     public interface IStatProgressionProvider
     {
         /// <summary>
-        /// Nullable, so a provider may return no row for a given maximum rank.
+        /// One row per stat, each with a value per rank up to maxRank; may be empty.
         /// </summary>
-        StatProgressionRow? GetProgressionRow(int maxRank);
+        StatProgressionRow[] GetProgressionRows(int maxRank);
+
+        /// <summary>
+        /// The cache key whose value the rows describe.
+        /// </summary>
+        string CacheKey { get; }
     }
 }

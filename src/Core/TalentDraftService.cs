@@ -160,7 +160,7 @@ namespace Core
             // Committed and staged ids together are the tree the reachability check sees.
             var talents = new HashSet<string>(rt.State.Ranks.Keys);
             talents.UnionWith(rt.DraftRanks.Keys);
-            var reachable = TalentConnectionService.ComputeReachable(player, talents, hypothetical: true);
+            var reachable = TalentConnectionService.ComputeReachable(player, talents, enforceSkillGates: true);
 
             // Ids are collected first and removed afterwards; removing inside the foreach would
             // throw on the modified dictionary.

@@ -197,7 +197,7 @@ namespace Core
             if (saved.Count == 0)
                 return false;
 
-            var reachable = TalentConnectionService.ComputeReachable(rt.Player, saved, talentsOnly: false);
+            var reachable = TalentConnectionService.ComputeReachable(rt.Player, saved, enforceSkillGates: false);
             // When every saved talent is reachable the counts match and the state is left as it
             // is.
             if (reachable.Count == saved.Count)

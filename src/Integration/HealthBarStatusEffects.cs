@@ -66,6 +66,7 @@ namespace Integration
             // --- Warcaller ---
             // Persistent effects are flagged explicitly; the others leave persistent at its default of false.
             new Entry(SE_WarcallerFrostEmperor.Hash, "warcaller.frost_emperor", persistent: true), // tree's own sprite
+            new Entry(SE_BulwarkBattleHardened.Hash, "bulwark.battle_hardened", persistent: true), // tree's own sprite
             new Entry(SE_WarcallerBannerBearerBuff.Hash, "warcaller.banner_bearer", persistent: true), // tree's own sprite
             new Entry(SE_WarcallerMarchBuff.Hash, "warcaller.battle_march", persistent: true), // tree's own sprite
             new Entry(SE_ValkyrieLethalPatience.Hash, "vanilla:skill_sneak", persistent: true), // vanilla sneak icon by name

@@ -20,7 +20,7 @@ namespace Integration
             // the game's localization, or return the key itself.
             try
             {
-                _localization = LocalizationManager.Instance.GetLocalization();
+                _localization = Jotunn.Managers.LocalizationManager.Instance.GetLocalization();
 
                 // Route shared UI label lookups through this layer so tooltips translate.
                 Talents.Shared.TalentStatLabels.Translate = s => T(s);
@@ -28,7 +28,7 @@ namespace Integration
                 AddBuiltInTranslations(_localization);
                 // Built-in texts are re-added whenever another localization is added or the
                 // language changes, then listeners are told so visible text can refresh.
-                LocalizationManager.OnLocalizationAdded += () =>
+                Jotunn.Managers.LocalizationManager.OnLocalizationAdded += () =>
                 {
                     AddBuiltInTranslations(_localization);
                     LocalizationUpdated?.Invoke();
@@ -60,8 +60,8 @@ namespace Integration
             if (_localization != null)
                 return _localization.TryTranslate(token);
 
-            if (LocalizationManager.Instance != null)
-                return LocalizationManager.Instance.TryTranslate(token);
+            if (Jotunn.Managers.LocalizationManager.Instance != null)
+                return Jotunn.Managers.LocalizationManager.Instance.TryTranslate(token);
 
             if (Localization.instance != null)
                 return Localization.instance.Localize(token);

@@ -17,6 +17,7 @@ public static class PlayerUpdatePatches
     private static void Postfix(Player __instance)
     {
         Talents.Bulwark.BulwarkImmolationPatch.OnPlayerUpdatePostfix(__instance);
+        Talents.Bulwark.BulwarkBattleHardenedPatch.OnPlayerUpdatePostfix(__instance);
         Talents.Bulwark.BulwarkWardenPatch.OnPlayerUpdatePostfix(__instance);
         Talents.Bulwark.BulwarkShieldChargePatch.OnShieldChargeInputPostfix(__instance);
         Talents.Bulwark.BulwarkShieldChargePatch.OnShieldChargeLookPostfix(__instance);

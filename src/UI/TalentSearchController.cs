@@ -852,13 +852,13 @@ namespace UI
                 label.supportRichText =
                     true; // the typed query lights up (`WithMatch`)
 
-                var count = MakeRowText(row.transform, "Count", TextAnchor.MiddleRight,
+                var countText = MakeRowText(row.transform, "Count", TextAnchor.MiddleRight,
                     new Vector2(_layout.SuggestionLabelPaddingX, 0f), new Vector2(-_layout.SuggestionLabelPaddingX, 0f));
-                count.color = _theme.StatsZeroTextColor;
+                countText.color = _theme.StatsZeroTextColor;
 
                 _suggestions.Add(new SuggestionEntry
                 {
-                    Go = row, Button = button, Background = image, Label = label, Count = count
+                    Go = row, Button = button, Background = image, Label = label, Count = countText
                 });
             }
         }

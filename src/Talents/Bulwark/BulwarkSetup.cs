@@ -23,6 +23,7 @@ namespace Talents.Bulwark
             SetupHelpers.RegisterStatusEffect<SE_BulwarkWardenCooldown>("TT_Bulwark_Warden_CD");
             SetupHelpers.RegisterStatusEffect<SE_BulwarkShieldCharge>("TT_Bulwark_ShieldCharge");
             SetupHelpers.RegisterStatusEffect<SE_BulwarkShieldChargeCooldown>("TT_Bulwark_ShieldCharge_CD");
+            SetupHelpers.RegisterStatusEffect<SE_BulwarkBattleHardened>(SE_BulwarkBattleHardened.EffectName);
             SetupHelpers.RegisterStatusEffect<SE_BulwarkIronSkin>("TT_Bulwark_IronSkin");
             BulwarkIronSkinEffect.Register();
 

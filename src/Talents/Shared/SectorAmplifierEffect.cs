@@ -35,7 +35,7 @@ namespace Talents.Shared
         /// </summary>
         public string[] GetRankLines(int maxRank) => System.Array.Empty<string>();
 
-        public StatProgressionRow? GetProgressionRow(int maxRank) => null;
+        public StatProgressionRow[] GetProgressionRows(int maxRank) => System.Array.Empty<StatProgressionRow>();
 
         public override string ToString() => $"[SectorAmplifier {CacheKey} +100% per Mid]";
     }

@@ -109,7 +109,7 @@ namespace Talents.Warrior
             // nodes use At with a zero second value.
             TalentRef riposte;
             ring25.Add("riposte", out riposte)
-                .Slot(SlotAnchor.Spine, index: 0)
+                .Slot(SlotAnchor.Spine, steps: 0)
                 .Effect(new FlagEffect("warrior_riposte", 1))
                 .Effect(new PercentStatEffect("warrior_riposte_speed_pct", 0.4f, 0f));
 
@@ -179,7 +179,7 @@ namespace Talents.Warrior
 
             // Spine-anchored like riposte. Its link to n_4279 still has to be named in From.
             ring3.Minor(MinorEffects.Armor, "n_4280")
-                .Slot(SlotAnchor.Spine, index: 0).From("n_4279");
+                .Slot(SlotAnchor.Spine, steps: 0).From("n_4279");
 
             ring5.Minor(MinorEffects.Armor, "n_4281")
                 .At(5.4f, 0f).From("n_4280");
@@ -192,7 +192,7 @@ namespace Talents.Warrior
             ring8.Minor(MinorEffects.Armor, "n_4379")
                 .At(7.8f, 3.276f).From("n_4281");
             ring8.Minor(MinorEffects.Armor, "n_4282")
-                .Slot(SlotAnchor.Spine, index: 0).From("n_4281");
+                .Slot(SlotAnchor.Spine, steps: 0).From("n_4281");
 
             ring9.Minor(MinorEffects.Armor, "n_4369")
                 .At(8.742f, -5.954f).From("n_4285");
@@ -526,7 +526,7 @@ namespace Talents.Warrior
             // The last spine-anchored node. It carries the centre line on from n_4301 towards
             // n_4306 and n_4305.
             ring34.Minor(MinorEffects.CarryWeight, "n_4304")
-                .Slot(SlotAnchor.Spine, index: 0).From("n_4301");
+                .Slot(SlotAnchor.Spine, steps: 0).From("n_4301");
             ring34.Mid(MinorEffects.Armor, "n_4360")
                 .At(34.238f, -13.121f).From("n_4358");
             ring34.Mid(MidTypes.KnockbackTaken, "n_4447")
