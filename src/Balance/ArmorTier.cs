@@ -1,4 +1,3 @@
-using Jotunn.Configs;
 using Jotunn.Managers;
 using Integration;
 using UnityEngine;

@@ -225,7 +225,7 @@ namespace UI
             // paths below measure the real anchored geometry.
             var radialLayout = TalentTreeLayoutCoordinator.ApplyRadialLayout(_tree);
             _nodeRects = _tree.NodeRects;
-            TalentTreeLayoutCoordinator.ResizeWorldToFit(radialLayout.MaxRadius, _view);
+            TalentTreeLayoutCoordinator.ResizeWorldToFit(radialLayout.MaxRadius, _view, _sectorTracker);
 
             _sectorTracker = TalentTreeLayoutCoordinator.InitSectorLabelTracker(_view, radialLayout, _nodeRects, _sectorTracker);
 

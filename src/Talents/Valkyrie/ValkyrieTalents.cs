@@ -1,5 +1,4 @@
 using Talents.Shared;
-using Valheim.SettingsGui;
 using static UnityEngine.GraphicsBuffer;
 
 namespace Talents.Valkyrie
