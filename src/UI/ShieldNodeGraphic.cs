@@ -115,14 +115,14 @@ internal sealed class ShieldNodeGraphic : MaskableGraphic
 
         Color border = (planned ? _style.PlannedTint : Color.white) * _border;
         // Quads draw in the order added: the face, the border over it, then the mark on top.
-        NodeQuads.Add(vh, r, learned ? NodeShieldAtlas.Tile.LearnedBorder : NodeShieldAtlas.Tile.Border,
+        NodeQuads.Add(vh, r, learned ? NodeShieldAtlas.Tile.RimGold : NodeShieldAtlas.Tile.RimIron,
             NodeQuads.Shade(border, shade) * color);
 
         // The mark takes no locked shade. It only appears on learned or planned nodes, which are
         // never Locked.
         if (_minor && (learned || planned))
             NodeQuads.Add(vh, NodeQuads.Scaled(rect, _style.MinorBossShare * Seam),
-                learned ? NodeShieldAtlas.Tile.MinorMarkLearned : NodeShieldAtlas.Tile.MinorMarkPlanned,
+                learned ? NodeShieldAtlas.Tile.BossGold : NodeShieldAtlas.Tile.BossIron,
                 (learned ? Color.white : _style.PlannedTint) * color);
 	}
 }

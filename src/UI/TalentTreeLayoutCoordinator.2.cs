@@ -51,7 +51,7 @@ namespace UI
             // Sector order from the registry decides the angular placement of sectors, so a
             // different order rotates the tree.
             string[] orderedSectorIds = Core.SectorRegistry.GetOrderedIds();
-            RadialLayout.LayoutParams parms = RadialLayoutParams.FromLayout(Layout);
+            RadialLayoutParams parms = RadialLayoutParams.FromLayout(Layout);
             var layoutResult = RadialLayout.ComputePositionsNoOverlap(
                 Core.TalentRegistry.All, orderedSectorIds, parms);
             // Positions are written for every id the layout returned; nodes it does not cover keep

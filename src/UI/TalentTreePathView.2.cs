@@ -54,7 +54,7 @@ namespace UI
         // prerequisite to this definition; both ends must have a node.
         foreach (var atom in def.ConnectionRoot.EnumerateAtoms())
         {
-          if (atom.Kind != ClauseKind.Talent) continue;
+          if (atom.Kind != ConnectionKind.TalentRank) continue;
           if (!_nodes.ContainsKey(atom.TalentId)) continue;
           if (!_nodes.ContainsKey(def.Id)) continue;
 

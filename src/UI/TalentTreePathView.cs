@@ -101,7 +101,7 @@ namespace UI
                     continue;
                 foreach (ConnectionAtom atom in def.ConnectionRoot.EnumerateAtoms())
                 {
-                    if (atom.Kind != ConnectionAtomKind.Talent) continue;
+                    if (atom.Kind != ConnectionKind.TalentRank) continue;
                     RectTransform parentRect;
                     if (!nodes.TryGetValue(atom.TalentId, out parentRect) || parentRect == null) continue;
                     TalentDefinition parentDef;

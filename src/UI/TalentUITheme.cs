@@ -71,6 +71,55 @@ namespace UI
         /// </summary>
         public Color PlannedTextColor = new Color(0.561f, 0.773f, 0.941f, 1f); // #8fc5f0 = hellblau
 
+        // Node faces: brightness of the shield face per state (1 = full).
+        public float NodeLockedShade = 0.45f;
+        public float NodeFaceShade = 0.75f;
+        public float NodeMinorAvailableShade = 0.9f;
+        public Color NodePlannedTint => NodePlannedBorder;
+        public Color NodeHighlightColor = new Color(1f, 1f, 1f, 1f);
+        public Color SearchMarkColor => FallbackValheimYellow;
+        public Color KeystoneHaloColor = new Color(1f, 0.65f, 0f, 0.35f);
+        public Color LearnedHaloColor = new Color(1f, 0.92f, 0.20f, 0.2f);
+
+        // Edges: the core line and its side band, per look.
+        public Color EdgeLocked => PathInnerLocked;
+        public Color EdgeLockedSide = new Color(0.5f, 0.5f, 0.5f, 0.15f);
+        public Color EdgeAvailable => PathInnerHint;
+        public Color EdgeAvailableSide = new Color(0.85f, 0.85f, 0.85f, 0.3f);
+        public Color EdgePlanned => PathInnerPlanned;
+        public Color EdgePlannedSide = new Color(0.35f, 0.65f, 1f, 0.35f);
+        public Color EdgeLearned => FallbackValheimOrange;
+        public Color EdgeLearnedSide = new Color(1f, 0.65f, 0f, 0.35f);
+        public Color RouteColor => FallbackValheimYellow;
+        public Color EdgeRouteSide = new Color(1f, 0.92f, 0.20f, 0.35f);
+        public Color EdgeLostSide = new Color(0.9f, 0.3f, 0.25f, 0.35f);
+        /// <summary>
+        /// While searching or previewing, learned and planned edges keep this much of their colour
+        /// at EdgeFadedStateAlpha; every other edge goes grey at EdgeFadedAlpha.
+        /// </summary>
+        public float EdgeFadedStateSaturation = 0.35f;
+        public float EdgeFadedStateAlpha = 0.5f;
+        public float EdgeFadedAlpha = 0.25f;
+
+        // Builds: what a preview would learn, and what it would lose (also the refusal colour).
+        public Color BuildPreviewColor => PlannedTextColor;
+        public Color BuildLostColor = new Color(0.9f, 0.3f, 0.25f, 1f);
+        public Color BuildRefundColor => BuildLostColor;
+
+        // Apply wave.
+        public Color ApplyWaveLightColor => FallbackValheimYellow;
+        public Color LearnSparkColor => FallbackValheimYellow;
+        public Color LearnWaveColor = new Color(1f, 0.65f, 0f, 0.6f);
+
+        // Panels.
+        public Color PanelSeparatorColor = new Color(1f, 0.65f, 0f, 0.5f);
+        public Color StatsZeroTextColor = new Color(0.435f, 0.435f, 0.435f, 1f);   // = StarsEmptyHex
+
+        // Sector names take their sector's accent at SectorLabelTextAlpha.
+        public Color SectorLabelColor(Color accent) => new Color(accent.r, accent.g, accent.b, SectorLabelTextAlpha);
+        public Color SectorLabelBraid = new Color(1f, 1f, 1f, 0.9f);
+        public Color SectorLabelBraidShade => SectorLabelOutlineColor;
+
         /// <summary>
         /// Single shared instance; changing its fields at runtime affects every caller that reads
         /// Default.

@@ -35,12 +35,12 @@ namespace UI
             bool progress = from.IsLearned && to.IsLearned && passed;
             // Precedence: route, then preview, then lost, then the plain learned, planned or
             // next-step looks.
-            if (onRoute) return progress ? EdgeLook.RouteLearned : EdgeLook.RoutePlan;
-            if (inPreview) return progress ? EdgeLook.PreviewLearned : EdgeLook.Preview;
+            if (onRoute) return progress ? EdgeLook.Route : EdgeLook.RouteDash;
+            if (inPreview) return progress ? EdgeLook.BuildPreview : EdgeLook.BuildPreviewDash;
             if (previewing && progress) return EdgeLook.Lost;
             if (progress) return EdgeLook.Learned;
             if (from.IsTaken && to.IsTaken) return EdgeLook.Planned;
-            if (from.IsTaken || to.IsTaken) return EdgeLook.NextStep;
+            if (from.IsTaken || to.IsTaken) return EdgeLook.Available;
             return EdgeLook.Locked;
         }
         /// <summary>

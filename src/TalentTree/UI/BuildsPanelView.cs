@@ -311,7 +311,7 @@ namespace UI
             if (reading.Kind != BuildReading.Ok)
             {
                 TalentTree.Plugin.Log?.LogInfo($"[Builds] Paste refused: {(parsed != BuildCodeError.None ? parsed.ToString() : "nothing of the code fits today's tree")}.");
-                TalentTree.Plugin.Log?.LogInfo($"[Builds] Read header: ver={TreeMessages.PeekVer(buildCode)} sig={TreeMessages.PeekSig(buildCode)} localSig={TreeMessages.TreeSig()}");
+                TalentTree.Plugin.Log?.LogInfo($"[Builds] Read header: ver={buildCode?.Split('-')[0]}");
                 ShowRefusal(MessageFor(reading.Kind));
                 return;
             }
