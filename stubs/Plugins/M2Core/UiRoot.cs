@@ -36,6 +36,10 @@ namespace M2Core.UI
             rect.anchorMax = Vector2.one;
             rect.offsetMin = rect.offsetMax = Vector2.zero;
             rect.SetAsLastSibling();
+            // Sorted above the game's canvas, so what opens here draws and takes clicks over the inventory and HUD.
+            Canvas layer = front.AddComponent<Canvas>();
+            layer.overrideSorting = true;
+            layer.sortingOrder = 100;
             front.AddComponent<UiBackKeys>();
             Front = rect;
             _ready?.Invoke();
