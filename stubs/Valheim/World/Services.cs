@@ -13,7 +13,23 @@ public class Localization
     public static event Action OnLanguageChange;
 
     private static readonly Regex s_token = new Regex(@"\$([A-Za-z0-9_]+)");
-    private readonly Dictionary<string, Dictionary<string, string>> m_translations = new();
+    // The game's own English words for the keys the plug-in asks for; other languages fall back to them.
+    private readonly Dictionary<string, Dictionary<string, string>> m_translations = new()
+    {
+        ["English"] = new Dictionary<string, string>
+        {
+            ["inventory_damage"] = "Damage", ["inventory_blunt"] = "Blunt", ["inventory_pierce"] = "Pierce",
+            ["inventory_fire"] = "Fire", ["inventory_frost"] = "Frost", ["inventory_lightning"] = "Lightning",
+            ["item_maxadrenaline"] = "Adrenaline", ["item_armor"] = "Armor", ["item_food_eitr"] = "Eitr",
+            ["item_movement_modifier"] = "Movement speed", ["item_staminause"] = "Use stamina", ["item_eitruse"] = "Use eitr",
+            ["item_staminahold"] = "Draw stamina", ["se_health"] = "Health", ["se_healthregen"] = "Health regen",
+            ["se_health_upfront"] = "Health gain", ["se_stagger"] = "Stagger resistance", ["se_stamina"] = "Stamina",
+            ["se_staminaregen"] = "Stamina regen", ["se_stamina_upfront"] = "Stamina gain", ["se_dodgestamina"] = "Dodge stamina usage",
+            ["se_runstamina"] = "Run stamina usage", ["se_eitrregen"] = "Eitr regen", ["se_eitr_upfront"] = "Eitr gain",
+            ["se_max_carryweight"] = "Max carry weight",
+            ["button_mouse0"] = "Left click", ["button_lshift"] = "Left Shift", ["button_lctrl"] = "Left Ctrl",
+        },
+    };
     private string m_language = "English";
 
     public string GetSelectedLanguage() => m_language;
