@@ -97,18 +97,17 @@ namespace Core
             if (player == null)
                 return false;
 
-            // Matches the Player instance, not the ID. Returning right after Remove stops the
-            // foreach from going on over a changed dictionary, which would throw.
-            foreach (var kvp in _runtimes)
+            // Matches the Player instance, not the ID: a runtime made while the player's ID was
+            // not yet loaded holds the same instance, so every match goes. The foreach runs over a
+            // copy, since removing from the dictionary being enumerated would throw.
+            bool removed = false;
+            foreach (var kvp in new List<KeyValuePair<long, TalentRuntime>>(_runtimes))
             {
                 if (kvp.Value.Player == player)
-                {
-                    _runtimes.Remove(kvp.Key);
-                    return true;
-                }
+                    removed |= _runtimes.Remove(kvp.Key);
             }
 
-            return false;
+            return removed;
         }
     }
 }
