@@ -16,6 +16,7 @@ public class Humanoid : Character
     public Attack m_currentAttack;
     public Attack m_previousAttack;
     public float m_blockTimer = -1f;
+    public int m_blockCharges;
     public float m_attackDrawTime;
     public float m_lastCombatTimer;
 
@@ -49,6 +50,7 @@ public class Humanoid : Character
             }
         }
         m_blockTimer = IsBlocking() ? (m_blockTimer < 0f ? 0f : m_blockTimer + dt) : -1f;
+        if (m_blockTimer < 0f) m_blockCharges = 0;
         if (m_rightItem != null) DrainEquipedItemDurability(m_rightItem, dt);
         if (m_leftItem != null) DrainEquipedItemDurability(m_leftItem, dt);
     }
@@ -246,6 +248,28 @@ public class Humanoid : Character
             (this as Player)?.AddAdrenaline(blocker.m_shared.m_perfectBlockAdrenaline);
         }
         else m_blockEffects.Create(hit.m_point, Quaternion.identity);
+        // A blocker that builds charges answers the last block of a row with a counter-strike.
+        if (blocker.m_shared.m_buildBlockCharges && ++m_blockCharges >= blocker.m_shared.m_maxBlockCharges)
+        {
+            m_blockCharges = 0;
+            if (attacker != null) CounterStrike(attacker, blocker, blockPower);
+        }
         return true;
+    }
+
+    // The charged block bursts back at the attacker: the block power as a staggering blunt blow.
+    private void CounterStrike(Character attacker, ItemDrop.ItemData blocker, float blockPower)
+    {
+        Vector3 dir = attacker.transform.position - transform.position;
+        var strike = new HitData
+        {
+            m_point = attacker.GetCenterPoint(), m_dir = dir.sqrMagnitude > 0f ? dir.normalized : transform.forward,
+            m_pushForce = blocker.GetDeflectionForce(), m_skill = Skills.SkillType.Blocking,
+            m_hitType = IsPlayer() ? HitData.HitType.PlayerHit : HitData.HitType.EnemyHit,
+        };
+        strike.m_damage.m_blunt = blockPower;
+        strike.SetAttacker(this);
+        attacker.Damage(strike);
+        attacker.Stagger(strike.m_dir);
     }
 }
