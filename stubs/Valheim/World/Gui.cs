@@ -265,6 +265,7 @@ public class InventoryGui : MonoBehaviour
         string[] row = { "Texts", "Skills", "Trophies", "Achievements", "PVP" };
         for (int i = 0; i < row.Length; i++) GuiParts.Button(row[i], info, (i - 2) * 90f);
         m_armor = GuiParts.Label("Armor", playerPanel, "0");
+        m_armor.rectTransform.anchoredPosition = new Vector2(0f, 120f);   // above the Info row
 
         m_skillsDialog = GuiParts.Rect("SkillsDialog", m_inventoryRoot.transform, false).gameObject.AddComponent<SkillsDialog>();
         Button close = GuiParts.Button("Close", m_skillsDialog.transform, 0f);
@@ -323,6 +324,10 @@ public class KeyHints : MonoBehaviour
     private void Awake()
     {
         instance = this;
+        // The bars sit at the screen's bottom right, clear of the inventory.
+        var rt = (RectTransform)transform;
+        rt.anchorMin = rt.anchorMax = new Vector2(1f, 0f);
+        rt.anchoredPosition = new Vector2(-200f, 60f);
         m_combatHints = Bar("CombatHints");
         m_buildHints = Bar("BuildHints");
         m_inventoryHints = Bar("InventoryHints");
@@ -396,6 +401,7 @@ public class DamageText : MonoBehaviour
     public void AddInworldText(TextType type, Vector3 pos, float distance, string text, bool mySelf)
     {
         TMP_Text field = GuiParts.Label("WorldText", transform, text);
+        field.raycastTarget = false;   // a floating number never takes the pointer from the UI under it
         field.fontSize = distance <= m_smallFontDistance ? m_largeFontSize : m_smallFontSize;
         field.color = type switch
         {
