@@ -236,7 +236,7 @@ namespace UnityEngine
                 CopyFields(value, copy, map, depth + 1);
                 return copy;
             }
-            return fresh != null ? Keep : value;
+            return fresh != null && !t.IsValueType ? Keep : value;
         }
     }
 }

@@ -44,7 +44,8 @@ public class BaseAI : MonoBehaviour
     {
         if (target == null) return false;
         Vector3 to = target.GetCenterPoint() - eyePoint;
-        if (to.magnitude > viewRange) return false;
+        // A sneaking player is seen from nearer.
+        if (to.magnitude > (target is Player player ? viewRange * player.GetStealthFactor() : viewRange)) return false;
         return alerted || viewAngle <= 0f || Vector3.Angle(me.forward, to) <= viewAngle * 0.5f;
     }
 

@@ -263,7 +263,6 @@ public class Projectile : MonoBehaviour, IProjectile
     public ItemDrop.ItemData m_weapon, m_ammo;
     public Skills.SkillType m_skill;
     public float m_raiseSkillAmount = 1f;
-    public float m_staggerMultiplier = 1f;
     public bool m_didHit;
 
     public void Setup(Character owner, Vector3 velocity, float hitNoise, HitData hitData, ItemDrop.ItemData item, ItemDrop.ItemData ammo)
@@ -283,7 +282,6 @@ public class Projectile : MonoBehaviour, IProjectile
         m_dodgeable = hitData.m_dodgeable;
         m_skill = hitData.m_skill;
         m_raiseSkillAmount = hitData.m_skillRaiseAmount;
-        m_staggerMultiplier = hitData.m_staggerMultiplier;
     }
 
     public void Update()
@@ -358,7 +356,7 @@ public class Projectile : MonoBehaviour, IProjectile
         {
             m_damage = m_damage, m_pushForce = m_attackForce, m_backstabBonus = m_backstabBonus, m_point = point,
             m_dir = m_vel.normalized, m_dodgeable = m_dodgeable, m_blockable = m_blockable, m_ranged = true,
-            m_skill = m_skill, m_skillRaiseAmount = m_raiseSkillAmount, m_staggerMultiplier = m_staggerMultiplier,
+            m_skill = m_skill, m_skillRaiseAmount = m_raiseSkillAmount,
             m_hitType = m_owner != null && m_owner.IsPlayer() ? HitData.HitType.PlayerHit : HitData.HitType.EnemyHit,
         };
         hit.SetAttacker(m_owner);

@@ -101,7 +101,15 @@ public class ItemDrop : MonoBehaviour
         public float GetDeflectionForce(int quality) => m_shared.m_deflectionForce + Mathf.Max(0, quality - 1) * m_shared.m_deflectionForcePerLevel;
 
         public float GetWeaponLoadingTime() => m_shared.m_attack.m_reloadTime;
-        public float GetDrawStaminaDrain() => m_shared.m_attack.m_drawStaminaDrain;
+        // The drain per second of drawing, changed by the local player's status effects as attack stamina is.
+        public float GetDrawStaminaDrain()
+        {
+            float drain = m_shared.m_attack.m_drawStaminaDrain;
+            if (drain <= 0f || Player.m_localPlayer == null) return drain;
+            float use = drain;
+            Player.m_localPlayer.GetSEMan().ModifyAttackStaminaUsage(drain, ref use);
+            return use;
+        }
         public float GetDrawEitrDrain() => m_shared.m_attack.m_drawEitrDrain;
 
         public static string GetTooltip(ItemData item, int qualityLevel, bool crafting, float worldLevel, int stackOverride = -1, bool showSkill = true)

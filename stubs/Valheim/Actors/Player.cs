@@ -241,16 +241,12 @@ public class Player : Humanoid
         m_eitrRegenTimer = m_eitrRegenDelay;
     }
 
+    // Whether the eitr is there to spend; flashes the empty bar when it is not. The caller pays.
     public bool TryUseEitr(float eitr)
     {
-        if (eitr <= 0f) return true;
-        if (!HaveEitr(eitr))
-        {
-            if (Hud.instance != null) Hud.instance.EitrBarEmptyFlash();
-            return false;
-        }
-        UseEitr(eitr);
-        return true;
+        if (eitr <= 0f || HaveEitr(eitr)) return true;
+        if (Hud.instance != null) Hud.instance.EitrBarEmptyFlash();
+        return false;
     }
 
     public override void AddEitr(float v) => m_eitr = Mathf.Clamp(m_eitr + v, 0f, m_maxEitr);
@@ -265,6 +261,15 @@ public class Player : Humanoid
         float max = GetMaxAdrenaline();
         m_adrenaline = Mathf.Max(0f, m_adrenaline + v);
         if (max > 0f && m_adrenaline >= max) m_adrenaline = 0f;
+    }
+
+    // Crouching hides the player: half the sight range untrained, a fifth at full Sneak skill; status effects change it.
+    public float GetStealthFactor()
+    {
+        if (!IsCrouching()) return 1f;
+        float stealth = Mathf.Lerp(0.5f, 0.2f, GetSkillFactor(Skills.SkillType.Sneak));
+        m_seman.ModifyStealth(stealth, ref stealth);
+        return Mathf.Clamp01(stealth);
     }
 
     public float GetMaxCarryWeight()
