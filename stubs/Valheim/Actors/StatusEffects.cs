@@ -164,7 +164,6 @@ public class SEMan
         m_statusEffects.Remove(effect);
         if (quiet) effect.m_stopMessage = "";
         effect.Stop();
-        Object.Destroy(effect);
         return true;
     }
 
@@ -352,8 +351,8 @@ public class SE_Stats : StatusEffect
             m_healthOverTimeTicks = m_healthOverTimeDuration / m_healthOverTimeInterval;
             m_healthOverTimeTickHP = m_healthOverTime / m_healthOverTimeTicks;
         }
-        if (m_staminaOverTimeDuration <= 0f) m_staminaOverTimeDuration = m_ttl;
-        if (m_eitrOverTimeDuration <= 0f) m_eitrOverTimeDuration = m_ttl;
+        if (m_staminaOverTime > 0f && m_staminaOverTimeDuration <= 0f) m_staminaOverTimeDuration = m_ttl;
+        if (m_eitrOverTime > 0f && m_eitrOverTimeDuration <= 0f) m_eitrOverTimeDuration = m_ttl;
     }
 
     public override void StartupEffects()
