@@ -90,7 +90,12 @@ public class Character : MonoBehaviour, IDestructible
 
     public virtual void OnDestroy() => s_characters.Remove(this);
 
-    public void FixedUpdate() => CustomFixedUpdate(Time.deltaTime);
+    // Only the owner simulates a character; another peer's player is run on that peer.
+    public void FixedUpdate()
+    {
+        if (m_nview != null && m_nview.IsValid() && !m_nview.IsOwner()) return;
+        CustomFixedUpdate(Time.deltaTime);
+    }
 
     // One simulation step: the animation speed first, then effects, stagger and movement.
     public virtual void CustomFixedUpdate(float dt)
