@@ -10,7 +10,7 @@ namespace TalentTree.Tests;
 [Collection("Game")]
 public class CultistTests
 {
-    private static Character Creature(Vector3 at, float health = 1000f)
+    internal static Character Creature(Vector3 at, float health = 1000f)
     {
         var go = new GameObject("Greyling");
         go.transform.position = at;
@@ -29,7 +29,7 @@ public class CultistTests
         GameHost.Frames(1);
     }
 
-    private static ItemDrop.ItemData Equip(Player player, ItemDrop.ItemData.ItemType type, System.Action<ItemDrop.ItemData.SharedData> set)
+    internal static ItemDrop.ItemData Equip(Player player, ItemDrop.ItemData.ItemType type, System.Action<ItemDrop.ItemData.SharedData> set)
     {
         var item = new ItemDrop.ItemData();
         item.m_shared.m_itemType = type;

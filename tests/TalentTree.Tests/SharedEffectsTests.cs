@@ -15,28 +15,6 @@ public class SharedEffectsTests
     /// <summary>The first registered talent whose effect is this minor's.</summary>
     private static string MinorId(MinorType type) => TalentRegistry.All.First(d => d.Effects.Contains(type.Effect)).Id;
 
-    private static ItemDrop.ItemData Equip(Player player, ItemDrop.ItemData.ItemType type, System.Action<ItemDrop.ItemData.SharedData> set)
-    {
-        var item = new ItemDrop.ItemData();
-        item.m_shared.m_itemType = type;
-        item.m_shared.m_attackForce = 0f;
-        set(item.m_shared);
-        player.GetInventory().AddItem(item);
-        player.EquipItem(item);
-        return item;
-    }
-
-    private static Character Creature(Vector3 at)
-    {
-        var go = new GameObject("Greyling");
-        go.transform.position = at;
-        go.AddComponent<ZNetView>();
-        var creature = go.AddComponent<Character>();
-        creature.m_health = 5000f;
-        GameHost.Frames(1);
-        return creature;
-    }
-
     /// <summary>One swing of the equipped weapon at the target; the health it took.</summary>
     private static float Swing(Player player, Character target)
     {
@@ -57,7 +35,7 @@ public class SharedEffectsTests
         stew.m_shared.m_foodStamina = 50f;
         stew.m_shared.m_foodEitr = 40f;
         Assert.True(player.ConsumeItem(null, stew));
-        Equip(player, ItemDrop.ItemData.ItemType.Chest, s => s.m_armor = 100f);
+        CultistTests.Equip(player, ItemDrop.ItemData.ItemType.Chest, s => s.m_armor = 100f);
         GameHost.Frames(2);
         float health = player.GetMaxHealth(), stamina = player.GetMaxStamina(), eitr = player.GetMaxEitr();
         float carry = player.GetMaxCarryWeight(), armor = player.GetBodyArmor();
@@ -81,10 +59,10 @@ public class SharedEffectsTests
     public void DamageMinorsScaleTheirOwnSliceOnceAndAttackSpeedRaisesTheSwing()
     {
         Player player = World.NewPlayer();
-        Character target = Creature(new Vector3(0f, 0f, 1f));
+        Character target = CultistTests.Creature(new Vector3(0f, 0f, 1f), 5000f);
         // At the top the skill no longer rises between swings, so each swing rolls the same.
         player.GetSkills().SetSkillLevel(Skills.SkillType.Swords, 100f);
-        var sword = Equip(player, ItemDrop.ItemData.ItemType.OneHandedWeapon, s => s.m_damages.m_slash = 50f);
+        var sword = CultistTests.Equip(player, ItemDrop.ItemData.ItemType.OneHandedWeapon, s => s.m_damages.m_slash = 50f);
         var frostSword = new ItemDrop.ItemData();
         frostSword.m_shared.m_itemType = ItemDrop.ItemData.ItemType.OneHandedWeapon;
         frostSword.m_shared.m_attackForce = 0f;
