@@ -189,13 +189,16 @@ public class BulwarkTests
         Humanoid angry = Fight.Foe(z: 3f, ai: true);
         angry.GetComponent<MonsterAI>().m_targetCreature = player;
         angry.GetBaseAI().SetAlerted(true);
-        float burned = Burned(angry);
+        // The pulse timer runs on from earlier tests: wait for this pulse's burn to start.
+        float start = angry.GetHealth();
+        for (int i = 0; i < 300 && angry.GetHealth() == start; i++) GameHost.Frames(1);
         ZInput.SetButton("Crouch", true);
         GameHost.Frames(1);
         ZInput.SetButton("Crouch", false);
         Assert.True(player.IsCrouching());
         // Rank 2: 20 % of the armor as fire, burning on for a while; crouched, no new pulse.
-        Assert.Equal(0.2f * 50f, burned + Burned(angry), 1);
+        Fight.Seconds(8f);
+        Assert.Equal(0.2f * 50f, start - angry.GetHealth(), 1);
         Assert.Equal(0f, Burned(angry));
         Fight.Remove(calm, far, angry);
     }
