@@ -301,6 +301,30 @@ public sealed class HudConfigTests
     }
 
     [Fact]
+    public void BuffAndDebuffEffectsFollowTheirSettingsLive()
+    {
+        Player player = World.NewPlayer();
+        Character creature = CultistTests.Creature(new Vector3(0f, 0f, 3f));
+        GameObject Particles(Character on, string key) => on.transform.Find(key + "(Clone)").GetChild(0).gameObject;
+
+        With(VfxVisibility.ShowBuffEffects, false, () =>
+        {
+            StatusEffectVfx.PlayOnCharacter(StatusEffectVfx.Warden, player);
+            Assert.False(Particles(player, StatusEffectVfx.Warden).activeSelf);
+        });
+        Assert.True(Particles(player, StatusEffectVfx.Warden).activeSelf);
+
+        With(VfxVisibility.ShowDebuffEffects, false, () =>
+        {
+            creature.GetSEMan().AddStatusEffect(Talents.Warrior.Effects.SE_Hamstrung.Hash);
+            Assert.False(Particles(creature, StatusEffectVfx.Hamstrung).activeSelf);
+            Assert.True(Particles(player, StatusEffectVfx.Warden).activeSelf);
+        });
+        Assert.True(Particles(creature, StatusEffectVfx.Hamstrung).activeSelf);
+        Object.Destroy(creature.gameObject);
+    }
+
+    [Fact]
     public void TheVersionCheckRefusesPeersBelowTheMinimum()
     {
         ServerSync.ConfigSync sync = TalentTree.Plugin.Sync;

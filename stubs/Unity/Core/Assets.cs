@@ -139,9 +139,12 @@ namespace UnityEngine
 
     // A placeholder bundle: UTF-8 text with one asset name per non-empty line. Loading an asset gives a
     // blank object of the asked type, named after the asset (a GameObject is a template outside the scene).
+    // After a prefab's name the line may list the components it carries, each a full type name followed by
+    // its field values (Field=Value); such a prefab also holds one empty child where its particles would be.
     public class AssetBundle : Object
     {
         private string[] m_assetNames = new string[0];
+        private Dictionary<string, string[]> m_prefabParts = new Dictionary<string, string[]>();
         private readonly Dictionary<(string, Type), Object> m_loaded = new Dictionary<(string, Type), Object>();
 
         public static AssetBundle LoadFromMemory(byte[] binary) => LoadFromMemory(binary, 0);
@@ -149,8 +152,9 @@ namespace UnityEngine
         public static AssetBundle LoadFromMemory(byte[] binary, uint crc)
         {
             if (binary == null) return null;
-            string[] names = Encoding.UTF8.GetString(binary).Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
-            return new AssetBundle { m_assetNames = names, name = "" };
+            string[][] lines = Encoding.UTF8.GetString(binary).Split('\n')
+                .Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).Where(l => l.Length > 0).ToArray();
+            return new AssetBundle { m_assetNames = lines.Select(l => l[0]).ToArray(), m_prefabParts = lines.ToDictionary(l => l[0], l => l.Skip(1).ToArray()), name = "" };
         }
 
         public static AssetBundle LoadFromStream(Stream stream)
@@ -178,7 +182,7 @@ namespace UnityEngine
             if (asset == null || m_destroyed) return null;
             if (type == typeof(Object)) type = typeof(GameObject);
             if (m_loaded.TryGetValue((asset, type), out Object loaded) && loaded) return loaded;
-            return m_loaded[(asset, type)] = Placeholder(Path.GetFileNameWithoutExtension(asset), type);
+            return m_loaded[(asset, type)] = Placeholder(Path.GetFileNameWithoutExtension(asset), type, m_prefabParts[asset]);
         }
 
         public T[] LoadAllAssets<T>() where T : Object => m_assetNames.Select(LoadAsset<T>).ToArray();
@@ -190,10 +194,10 @@ namespace UnityEngine
             m_destroyed = true;
         }
 
-        private static Object Placeholder(string assetName, Type type)
+        private static Object Placeholder(string assetName, Type type, string[] parts)
         {
             Object asset;
-            if (type == typeof(GameObject)) asset = new GameObject(assetName, false, inScene: false);
+            if (type == typeof(GameObject)) asset = Prefab(assetName, parts);
             else if (type == typeof(Sprite) || type == typeof(Texture2D) || type == typeof(Texture))
             {
                 var texture = new Texture2D(64, 64, TextureFormat.RGBA32, false) { name = assetName };
@@ -204,6 +208,28 @@ namespace UnityEngine
             else asset = (Object)Cloner.CreateInstance(type);
             asset.name = assetName;
             return asset;
+        }
+
+        private static GameObject Prefab(string assetName, string[] parts)
+        {
+            var prefab = new GameObject(assetName, false, inScene: false);
+            Component component = null;
+            foreach (string part in parts)
+            {
+                int equals = part.IndexOf('=');
+                if (equals < 0)
+                {
+                    Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(part)).First(t => t != null);
+                    component = prefab.AddComponent(type);
+                    continue;
+                }
+                FieldInfo field = component.GetType().GetField(part.Substring(0, equals));
+                string value = part.Substring(equals + 1);
+                field.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, value)
+                    : Convert.ChangeType(value, field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+            }
+            if (parts.Length > 0) new GameObject("Particles", false, inScene: false).transform.AttachTo(prefab.transform);
+            return prefab;
         }
     }
 }
