@@ -350,4 +350,18 @@ public class WarcallerTests
         Assert.Equal(carry + 6f, player.GetMaxCarryWeight(), 2);
         Remove(mount);
     }
+
+    [Fact]
+    public void BannerBearerTakesATorchBesideTheShieldForABanner()
+    {
+        Player player = Fighter();
+        World.Learn("warcaller.banner_bearer");
+        ItemDrop.ItemData shield = Item(ItemType.Shield), torch = Item(ItemType.Torch);
+        player.EquipItem(shield);
+        player.EquipItem(torch);
+        GameHost.Frames(110);
+        Assert.Equal(shield, player.GetLeftItem());
+        Assert.Equal(torch, player.GetRightItem());
+        Assert.NotNull(Effect(player, "TT_Warcaller_BannerBearer_Buff"));
+    }
 }

@@ -62,7 +62,7 @@ public class Humanoid : Character
     public ItemDrop.ItemData GetCurrentWeapon()
     {
         if (m_rightItem != null && m_rightItem.IsWeapon()) return m_rightItem;
-        if (m_leftItem != null && m_leftItem.IsWeapon() && m_leftItem.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Torch) return m_leftItem;
+        if (m_leftItem != null && m_leftItem.IsWeapon()) return m_leftItem;
         return m_unarmedWeapon;
     }
 
@@ -81,6 +81,7 @@ public class Humanoid : Character
         switch (item.m_shared.m_itemType)
         {
             case ItemDrop.ItemData.ItemType.OneHandedWeapon:
+            case ItemDrop.ItemData.ItemType.Torch:
             case ItemDrop.ItemData.ItemType.Tool:
                 UnequipItem(m_rightItem);
                 if (m_leftItem != null && IsTwoHanded(m_leftItem)) UnequipItem(m_leftItem);
@@ -98,7 +99,6 @@ public class Humanoid : Character
                 m_leftItem = item;
                 break;
             case ItemDrop.ItemData.ItemType.Shield:
-            case ItemDrop.ItemData.ItemType.Torch:
                 UnequipItem(m_leftItem);
                 if (m_rightItem != null && IsTwoHanded(m_rightItem)) UnequipItem(m_rightItem);
                 m_leftItem = item;
