@@ -383,4 +383,44 @@ public class CultistTests
         Assert.Equal(10f, Mead("MeadProbeShort", 15f, 1f));
         Assert.Equal(120f, Mead("MeadProbeRegen", 120f, 1.5f));
     }
+
+    [Fact]
+    public void NimbleHandsWalksFreelyWhileASwordIsDrawnOrFoodEaten_ButNotWhileReloading()
+    {
+        foreach (bool learned in new[] { false, true })
+        {
+            Player player = World.NewPlayer();
+            if (learned) World.Learn("cultist.nimble_hands");
+            GameHost.Frames(2);
+            ItemDrop.ItemData sword = Kit.Sword(), crossbow = Kit.Bow(), food = new ItemDrop.ItemData();
+            food.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
+            food.m_shared.m_food = 20f;
+            crossbow.m_shared.m_attack.m_bowDraw = false;
+            crossbow.m_shared.m_attack.m_requiresReload = true;
+            foreach (var item in new[] { sword, crossbow, food }) player.GetInventory().AddItem(item);
+            float Walked(System.Action start)
+            {
+                GameHost.Frames(1);
+                Vector3 from = player.transform.position;
+                start();
+                Kit.Hold("Forward", 25);
+                return Vector3.Distance(from, player.transform.position);
+            }
+            float free = Walked(() => { });
+            float drawing = Walked(() => player.UseItem(sword));
+            float eating = Walked(() => player.UseItem(food));
+            GameHost.Frames(30);
+            Assert.Equal(sword, player.GetRightItem());
+            Assert.Contains(player.m_foods, f => f.m_item == food);
+            Assert.DoesNotContain(food, player.GetInventory().m_inventory);
+            float reloading = Walked(() => player.EquipItem(crossbow));
+
+            // 4 m/s for the 24 frames walked; the draw (0.5 s), the bite (1 s) and the reload halve it, the talent
+            // lifts the first two.
+            Assert.Equal(1.92f, free, 2);
+            Assert.Equal(learned ? free : free / 2f, drawing, 2);
+            Assert.Equal(learned ? free : free / 2f, eating, 2);
+            Assert.Equal(free / 2f, reloading, 2);
+        }
+    }
 }

@@ -104,10 +104,11 @@ namespace UnityEngine
     }
 
     // Layer states as plain data; no clips play. Play sets a layer's state, CrossFade the state it blends
-    // into.
+    // into; SetStateTag gives a state the tag that an animator controller would.
     public sealed class Animator : Behaviour
     {
         private readonly Dictionary<int, AnimatorStateInfo> m_current = new Dictionary<int, AnimatorStateInfo>(), m_next = new Dictionary<int, AnimatorStateInfo>();
+        private readonly Dictionary<int, int> m_stateTags = new Dictionary<int, int>();
 
         public float speed { get; set; } = 1f;
 
@@ -118,6 +119,8 @@ namespace UnityEngine
             foreach (char c in name ?? "") hash = (hash ^ c) * 16777619;
             return (int)hash;
         }
+
+        public void SetStateTag(string stateName, string tag) => m_stateTags[StringToHash(stateName)] = StringToHash(tag);
 
         public void Play(string stateName, int layer = -1)
         {
@@ -130,7 +133,7 @@ namespace UnityEngine
         private AnimatorStateInfo State(string stateName)
         {
             int hash = StringToHash(stateName);
-            return new AnimatorStateInfo { m_Name = hash };
+            return new AnimatorStateInfo { m_Name = hash, m_Tag = m_stateTags.TryGetValue(hash, out int tag) ? tag : 0 };
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_current.TryGetValue(layerIndex, out AnimatorStateInfo s) ? s : default;

@@ -30,7 +30,9 @@ public class Game : MonoBehaviour
         CapsuleCollider collider = go.AddComponent<CapsuleCollider>();
         collider.radius = 0.4f;
         collider.height = 1.8f;
-        go.AddComponent<Animator>();
+        // The player's animator controller tags its upper-body states of eating and equipping as minor actions.
+        Animator animator = go.AddComponent<Animator>();
+        foreach (string state in new[] { "eat", "equip_hip", "Changing equipment", "EquipExit" }) animator.SetStateTag(state, "minoraction");
         go.AddComponent<ZSyncAnimation>();
         go.AddComponent<VisEquipment>();
         go.AddComponent<Skills>();

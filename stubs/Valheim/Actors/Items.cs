@@ -58,6 +58,7 @@ public class ItemDrop : MonoBehaviour
             public StatusEffect m_consumeStatusEffect;
             public float m_food, m_foodStamina, m_foodEitr;
             public float m_foodBurnTime = 1800f;
+            public float m_equipDuration = 0.5f;
         }
 
         public SharedData m_shared = new SharedData();

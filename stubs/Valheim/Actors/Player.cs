@@ -7,7 +7,7 @@ public class Player : Humanoid
 {
     public class MinorActionData
     {
-        public enum ActionType { Equip, Unequip, Reload }
+        public enum ActionType { Equip, Unequip, Reload, Eat }
 
         public ActionType m_type;
         public ItemDrop.ItemData m_item;
@@ -26,7 +26,7 @@ public class Player : Humanoid
 
     public static Player m_localPlayer;
     public static List<Player> s_players = new List<Player>();
-    public static int s_animatorTagMinorAction = "minoraction".GetStableHashCode();
+    public static int s_animatorTagMinorAction = Animator.StringToHash("minoraction");
 
     public string m_playerName = "Player";
     public long m_playerID;
@@ -313,7 +313,7 @@ public class Player : Humanoid
         return true;
     }
 
-    // ---- minor actions: reloading ----
+    // ---- minor actions: equipping, eating and reloading ----
 
     public bool InMinorAction() => m_actionQueue.Count > 0;
     public bool InMinorActionSlowdown() => m_actionQueue.Count > 0 && m_actionQueue[0].m_type != MinorActionData.ActionType.Unequip;
@@ -333,10 +333,27 @@ public class Player : Humanoid
         });
     }
 
+    // Using an item from the inventory: equipment goes on or off, a consumable is eaten or drunk, each as a
+    // minor action that takes effect when it ends.
+    public void UseItem(ItemDrop.ItemData item)
+    {
+        bool eat = item.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Consumable;
+        m_actionQueue.Add(new MinorActionData
+        {
+            m_type = eat ? MinorActionData.ActionType.Eat : IsItemEquiped(item) ? MinorActionData.ActionType.Unequip : MinorActionData.ActionType.Equip,
+            m_item = item, m_duration = eat ? 1f : item.m_shared.m_equipDuration,
+        });
+        PlayMinorAction();
+    }
+
     private void UpdateActionQueue(float dt)
     {
-        if (m_actionQueue.Count == 0) return;
-        MinorActionData action = m_actionQueue[0];
+        if (m_actionQueue.Count > 0) RunMinorAction(m_actionQueue[0], dt);
+        PlayMinorAction();
+    }
+
+    private void RunMinorAction(MinorActionData action, float dt)
+    {
         if (action.m_time == 0f)
         {
             UseStamina(action.m_staminaDrain);
@@ -345,7 +362,27 @@ public class Player : Humanoid
         action.m_time += dt;
         if (action.m_time < action.m_duration) return;
         m_actionQueue.RemoveAt(0);
-        if (action.m_type == MinorActionData.ActionType.Reload) m_weaponLoaded = action.m_item;
+        switch (action.m_type)
+        {
+            case MinorActionData.ActionType.Reload: m_weaponLoaded = action.m_item; break;
+            case MinorActionData.ActionType.Equip: EquipItem(action.m_item); break;
+            case MinorActionData.ActionType.Unequip: UnequipItem(action.m_item); break;
+            case MinorActionData.ActionType.Eat: ConsumeItem(m_inventory, action.m_item); break;
+        }
+    }
+
+    // The upper-body layer (1) plays the running action: eating, or a draw from the hip for one-handed items and
+    // shields, else a change of equipment ending in its exit for the last quarter. Reloads and unequips play none.
+    private void PlayMinorAction()
+    {
+        if (m_animator == null) return;
+        MinorActionData action = m_actionQueue.Count > 0 ? m_actionQueue[0] : null;
+        string state = "idle";
+        if (action?.m_type == MinorActionData.ActionType.Eat) state = "eat";
+        else if (action?.m_type == MinorActionData.ActionType.Equip)
+            state = action.m_item.m_shared.m_itemType is ItemDrop.ItemData.ItemType.OneHandedWeapon or ItemDrop.ItemData.ItemType.Shield or ItemDrop.ItemData.ItemType.Torch
+                ? "equip_hip" : action.m_time < action.m_duration * 0.75f ? "Changing equipment" : "EquipExit";
+        m_animator.Play(state, 1);
     }
 
     // ---- controls ----
