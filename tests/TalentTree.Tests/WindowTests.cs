@@ -273,6 +273,18 @@ public sealed class WindowTests : System.IDisposable
     }
 
     [Fact]
+    public void BattleHardenedTooltipNamesItsStats()
+    {
+        Open();
+        ZoomOnto("bulwark.battle_hardened", 50);
+        Hover(NodeAt("bulwark.battle_hardened"));
+        Assert.Equal("Battle Hardened", Find(Tooltip, "Title").GetComponent<Text>().text);
+        Assert.Equal("<color=#FFA13C>Stagger resistance</color>\n<color=#6F6F6F>+3% per enemy</color> / "
+            + "<color=#6F6F6F>+6% per enemy</color> / <color=#6F6F6F>+9% per enemy</color>", Label("RankRow_1"));
+        Assert.StartsWith("<color=#FFA13C>Max Enemies</color>\n", Label("RankRow_2"));
+    }
+
+    [Fact]
     public void StatsPanelShowsThePlannedValueBlinkingUntilItIsApplied()
     {
         Open();

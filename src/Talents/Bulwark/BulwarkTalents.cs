@@ -47,10 +47,10 @@ namespace Talents.Bulwark {
             ring4.Minor(MinorEffects.Hp, out var ring4Left).From(spineMid).Slot(SlotAnchor.Spine, -1);
             ring4.Minor(MinorEffects.Armor, out var ring4Right).From(spineMid).Slot(SlotAnchor.Spine, 1);
             // ring 5: bulwark mids (left/right).
-            ring5.Mid("bulwark_mid_left", out var ring5Left).From(ring4Left).Slot(SlotAnchor.Spine, -2)
+            ring5.Mid("bulwark_mid_left", out var ring5Left).From(ring4Left).Slot(SlotAnchor.Spine, -3)
                 .Effect(new SectorAmplifierEffect("hp_pct"));
             // The right-hand mids amplify armour and the left-hand ones health.
-            ring5.Mid("bulwark_mid_right", out var ring5Right).From(ring4Right).Slot(SlotAnchor.Spine, 2)
+            ring5.Mid("bulwark_mid_right", out var ring5Right).From(ring4Right).Slot(SlotAnchor.Spine, 3)
                 .Effect(new SectorAmplifierEffect("passive_armor_multiplier"));
 
             // Shield Slam gate: spine mid between two mids.
@@ -78,32 +78,33 @@ namespace Talents.Bulwark {
             ring7.Add("battle_hardened", out var battleHardened).From(triumphLink).Slot(SlotAnchor.SectorEnd, 0)
                 .Rank(3).Effect(new FlagEffect("bulwark_battle_hardened", 1)).Effect(new PercentStatEffect("bulwark_battle_hardened_stagger_pct", -0.03f, 0f)).Effect(new FlatStatEffect("bulwark_battle_hardened_enemy_cap", 0f, 5f));
 
-            // Ring 7 keystones (warden, pavise, thorns, shield charge).
+            // Ring 7 keystones (warden, pavise); thorns and shield charge sit out on ring 9, as ring 7
+            // has no room left for them beside Battle Hardened and the neighbouring sector.
             ring7.Add("warden", out var warden).From(ring6FromLeft).Slot(SlotAnchor.Spine, -2)
                 .Rank(3).Effect(new FlagEffect("bulwark_warden", 1)).Effect(new FlatStatEffect("bulwark_warden_radius", 10f, 10f)).Effect(new PercentStatEffect("bulwark_warden_heal_pct", 0.02f, 0.02f));
             ring7.Add("pavise", out var pavise).From(ring6FromRight).Slot(SlotAnchor.Spine, 2)
                 .Rank(3).Effect(new FlagEffect("bulwark_pavise", 1)).Effect(new PercentStatEffect("bulwark_pavise_pct", 0.1f, 0f));
-            ring7.Add("thorns", out var thorns).From(triumphSide)
-                .Slot(SlotAnchor.Spine, -4).Rank(3)
+            ring9.Add("thorns", out var thorns).From(triumphSide)
+                .Slot(SlotAnchor.Spine, -6).Rank(3)
                 .Effect(new FlagEffect("bulwark_thorns", 1)).Effect(new PercentStatEffect("bulwark_thorns_reflect_pct", 0.025f, 0.025f));
             // Shield charge stamina cost starts 10 lower and climbs by 50 per rank.
-            ring7.Add("shield_charge", out var shieldCharge).From(avalancheSide)
-                .Slot(SlotAnchor.Spine, 4).Rank(3)
+            ring9.Add("shield_charge", out var shieldCharge).From(avalancheSide)
+                .Slot(SlotAnchor.Spine, 6).Rank(3)
                 .Effect(new FlatStatEffect("bulwark_shield_charge_cost", -10f, 50f))
                 .Effect(new PercentStatEffect("bulwark_shield_charge_damage_pct", 0.25f, 0f));
 
             // Ring 8: four minors below the keystones.
-            ring8.Minor(MinorEffects.Hp, out var r8Stem).From(warden).Slot(SlotAnchor.Spine, -2);
-            ring8.Minor(MinorEffects.Armor, out var r8Pavise).From(pavise).Slot(SlotAnchor.Spine, 2);
+            ring8.Minor(MinorEffects.Hp, out var r8Stem).From(warden).Slot(SlotAnchor.Spine, -3);
+            ring8.Minor(MinorEffects.Armor, out var r8Pavise).From(pavise).Slot(SlotAnchor.Spine, 3);
             // Joins the warden path to the thorns keystone.
             ring8.Minor(MinorEffects.Armor, out var r8Thorns).From(new[] { r8Stem, thorns }).Slot(SlotAnchor.Spine, -4);
             ring8.Minor(MinorEffects.Hp, out var r8ShieldCharge).From(new[] { r8Pavise, shieldCharge }).Slot(SlotAnchor.Spine, 4);
 
-            // Ring 9: Immolation + Bulwark's Edge keystones.
-            ring9.Add("immolation", out var immolation).From(new[] { r8Thorns }).Slot(SlotAnchor.Spine, -4)
+            // Ring 10: Immolation + Bulwark's Edge keystones.
+            ring10.Add("immolation", out var immolation).From(new[] { r8Thorns }).Slot(SlotAnchor.Spine, -4)
                 .Rank(3).Effect(new FlagEffect("bulwark_immolation", 1)).Effect(new PercentStatEffect("bulwark_immolation_armor_pct", 0.1f, 0f));
             // Bulwark's Edge adds half a percent bonus per rank.
-            ring9.Add("bulwarks_edge", out var bulwarksEdge).From(new[] { r8ShieldCharge }).Slot(SlotAnchor.Spine, 4)
+            ring10.Add("bulwarks_edge", out var bulwarksEdge).From(new[] { r8ShieldCharge }).Slot(SlotAnchor.Spine, 4)
                 .Rank(3).Effect(new FlagEffect("bulwarks_edge", 1)).Effect(new PercentStatEffect("bulwarks_edge_bonus", 0.005f, 0f));
             // Ring 9: two bulwark mids, one on each fork running into Iron Skin.
             ring9.Mid("bulwark_mid_left_r9", out var ring9Left).From(new[] { r8Stem }).Slot(SlotAnchor.Spine, -2)
