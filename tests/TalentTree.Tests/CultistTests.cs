@@ -421,6 +421,17 @@ public class CultistTests
             Assert.Equal(learned ? free : free / 2f, drawing, 2);
             Assert.Equal(learned ? free : free / 2f, eating, 2);
             Assert.Equal(free / 2f, reloading, 2);
+
+            // A sword draw sprinted through is dropped; the talent keeps it.
+            GameHost.Frames(60);
+            ItemDrop.ItemData spare = Kit.Sword();
+            player.GetInventory().AddItem(spare);
+            player.UseItem(spare);
+            ZInput.SetButton("Run", true);
+            Kit.Hold("Forward", 5);
+            ZInput.SetButton("Run", false);
+            GameHost.Frames(30);
+            Assert.Equal(learned ? spare : crossbow, player.GetCurrentWeapon());
         }
     }
 }

@@ -310,6 +310,8 @@ public class Player : Humanoid
         m_seman.ModifyRunStaminaDrain(drain, ref drain);
         if (!HaveStamina(drain)) return m_running = false;
         UseStamina(drain);
+        // Sprinting drops the queued minor actions.
+        ClearActionQueue();
         return true;
     }
 
