@@ -89,9 +89,12 @@ namespace Integration
         {
             if (string.IsNullOrWhiteSpace(maybeKeyOrText)) return string.Empty;
 
-            // Text containing "$" is treated as holding tokens and passed to T.
+            // Text containing "$" is treated as holding tokens and localized as a whole, so tokens
+            // inside a sentence resolve; without the game's localization it is passed to T.
             if (maybeKeyOrText.Contains("$"))
-                return T(maybeKeyOrText);
+                return Localization.instance != null
+                    ? Localization.instance.Localize(maybeKeyOrText)
+                    : T(maybeKeyOrText);
 
             // Plain text with no "$" is only translated when it looks like a key; otherwise it is
             // shown as is, so ordinary sentences pass through untouched.

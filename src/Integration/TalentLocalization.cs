@@ -62,9 +62,10 @@ public static class TalentLocalization
         if (string.IsNullOrWhiteSpace(maybeKeyOrText))
             return string.Empty;
 
-        // A "$" anywhere in the string sends it to lookup, not only a leading one.
+        // A "$" anywhere in the string sends it to lookup, not only a leading one: the text is
+        // localized as a whole, so tokens inside a sentence resolve.
         if (maybeKeyOrText.Contains("$"))
-            return T(maybeKeyOrText);
+            return Localization.instance != null ? Localization.instance.Localize(maybeKeyOrText) : maybeKeyOrText;
 
         if (LooksLikeKey(maybeKeyOrText))
             return T(maybeKeyOrText);
