@@ -15,6 +15,7 @@ public class SE_BerserkerDeferredPain : SE_Stats {
 
     public float DeferredPool;
     private float _timer;
+    private float _drainPerTick;
 
     public override void Setup(Character character) {
         m_name = "$tt_berserker_deferred_pain_name";
@@ -31,6 +32,7 @@ public class SE_BerserkerDeferredPain : SE_Stats {
         // The pool is capped at half of max health. Without a character there is no cap.
         float poolCap = m_character != null ? m_character.GetMaxHealth() * PoolCapPct : float.MaxValue;
         DeferredPool = Mathf.Min(DeferredPool + amount, poolCap);
+        _drainPerTick = DeferredPool / DrainDuration;
         ResetTime(); // refill the 6s duration.
         _timer = 0f; // first tick releases on the very next UpdateStatusEffect.
     }
@@ -51,9 +53,9 @@ public class SE_BerserkerDeferredPain : SE_Stats {
 
         _timer = TickInterval;
 
-        // Each tick pays one fifth of the current pool, so the payments shrink toward zero.
-        // Example: a pool of 50 drains 10, then 8, then 6.4.
-        float drain = Mathf.Min(DeferredPool / DrainDuration, DeferredPool);
+        // Each tick pays one fifth of the pool as it stood at the last AddDamage, so it empties in five ticks.
+        // Example: a pool of 50 drains 10 per tick.
+        float drain = Mathf.Min(_drainPerTick, DeferredPool);
 
         DeferredPool -= drain;
         if (DeferredPool < 0.01f) DeferredPool = 0f; // snap thin-trickle float residue.
