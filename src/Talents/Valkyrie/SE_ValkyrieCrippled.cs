@@ -20,6 +20,7 @@ namespace Talents.Valkyrie
 
         /// <summary>Configured slow level as a fraction.</summary>
         public float SlowFactor { get; private set; }
+        private bool m_counted;
 
         protected override bool RestartOnRefresh => true;
 
@@ -32,18 +33,19 @@ namespace Talents.Valkyrie
             m_icon = IconRegistry.Get("valkyrie.cripple");
             m_startEffects = Integration.StatusEffectVfx.StartEffects("vfx_valkyrie_crippled");
             ActiveCount++;
+            m_counted = true;
             base.Setup(character);
         }
 
         public override void Stop()
         {
-            ActiveCount--;
+            if (m_counted) { m_counted = false; ActiveCount--; }
             base.Stop();
         }
 
         public override void OnDestroy()
         {
-            ActiveCount--;
+            if (m_counted) { m_counted = false; ActiveCount--; }
             base.OnDestroy();
         }
 

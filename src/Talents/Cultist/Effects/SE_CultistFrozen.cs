@@ -19,6 +19,9 @@ namespace Talents.Cultist.Effects
         /// <summary>How many of these are alive right now, so per-frame checks can skip scanning while none exist.</summary>
         public static int ActiveCount { get; private set; }
 
+        /// <summary>Whether this instance is currently included in ActiveCount.</summary>
+        private bool m_counted;
+
         public override void Setup(Character character)
         {
             m_name = "$tt_cultist_frozen_name";
@@ -32,6 +35,7 @@ namespace Talents.Cultist.Effects
             m_startEffects = Integration.StatusEffectVfx.StartEffects("vfx_cultist_frozen");
             // The count rises before the null check, so every Setup is counted.
             ActiveCount++;
+            m_counted = true;
             base.Setup(character);
             if (character == null) return;
             // Freezing consumes any Chilled stacks.
@@ -42,7 +46,11 @@ namespace Talents.Cultist.Effects
 
         public override void Stop()
         {
-            ActiveCount--;
+            if (m_counted)
+            {
+                ActiveCount--;
+                m_counted = false;
+            }
             if (m_character != null)
             {
                 // Ice shatters on exit.
@@ -56,7 +64,11 @@ namespace Talents.Cultist.Effects
 
         public override void OnDestroy()
         {
-            ActiveCount--;
+            if (m_counted)
+            {
+                ActiveCount--;
+                m_counted = false;
+            }
             base.OnDestroy();
         }
 
