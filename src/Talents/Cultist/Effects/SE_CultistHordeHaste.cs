@@ -13,6 +13,7 @@ namespace Talents.Cultist.Effects
         public static int ActiveCount { get; private set; }
         /// <summary>The attack-speed share, from SetLevel's skillLevel.</summary>
         public float AttackSpeed { get; private set; }
+        private bool m_counted;
 
         public override void Setup(Character character)
         {
@@ -21,6 +22,7 @@ namespace Talents.Cultist.Effects
             // The count rises on every Setup, and ActiveCount checks elsewhere skip their scans
             // while it is zero.
             ActiveCount++;
+            m_counted = true;
             base.Setup(character);
         }
 
@@ -36,13 +38,13 @@ namespace Talents.Cultist.Effects
 
         public override void Stop()
         {
-            ActiveCount--;
+            if (m_counted) { m_counted = false; ActiveCount--; }
             base.Stop();
         }
 
         public override void OnDestroy()
         {
-            ActiveCount--;
+            if (m_counted) { m_counted = false; ActiveCount--; }
             base.OnDestroy();
         }
     }
