@@ -153,7 +153,18 @@ public class WarcallerTests
         Assert.Equal(arcs + 4, ArcHit.Count);
         Assert.Null(Effect(player, "TT_Warcaller_StormLord_Overcharge"));
         Assert.False(player.m_nview.GetZDO().GetBool("warcaller_storm_lord_vfx_active"));
-        Remove(left, right, apart);
+
+        // A combo weapon's opening strike shocks too; its continued strike does not.
+        ItemDrop.ItemData combo = Item(ItemType.TwoHandedWeapon);
+        combo.m_shared.m_attack.m_attackChainLevels = 3;
+        player.EquipItem(combo);
+        var fresh = Spawn<Character>(new Vector3(0f, 0f, 1.2f));
+        Swing(player);
+        Assert.NotNull(Effect(fresh, "TT_Warcaller_ChainLightning"));
+        fresh.GetSEMan().RemoveStatusEffect("TT_Warcaller_ChainLightning".GetStableHashCode());
+        Swing(player);
+        Assert.Null(Effect(fresh, "TT_Warcaller_ChainLightning"));
+        Remove(left, right, apart, fresh);
     }
 
     [Fact]

@@ -58,8 +58,8 @@ public static class WarcallerChainLightningPatch
         if (hit.m_radius > 0f) return;
         // Only a current attack at the first chain level counts.
         Attack currentAttack = player.m_currentAttack;
-        // Attacks with more than one chain level, such as combo chains, never chain lightning.
-        if (currentAttack == null || currentAttack.m_attackChainLevels > 1) return;
+        // Continued strikes of a combo chain add nothing.
+        if (currentAttack == null || currentAttack.m_currentAttackCainLevel > 0) return;
 
         float armor = Core.TalentRuntimeService.GetValue(player, "warcaller_chain_lightning_armor_pct", 0f);
         if (armor <= 0f) return;

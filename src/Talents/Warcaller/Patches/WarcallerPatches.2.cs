@@ -60,7 +60,7 @@ public static class WarcallerChainLightningPatch
         if (attack == null) return;
         // Only the first level of a chained attack is collected, so continued hits of the same
         // combo never add targets.
-        if (attack.m_attackChainLevels > 1) return; // ignore chain-continued hits (e.g. spin slash around a target)
+        if (attack.m_currentAttackCainLevel > 0) return; // ignore chain-continued hits (e.g. spin slash around a target)
 
         float armorPct = TalentRuntimeService.GetValue(
             attacker,
