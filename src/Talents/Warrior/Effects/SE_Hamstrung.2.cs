@@ -38,7 +38,7 @@ public class SE_Hamstrung : SE_Stats
         base.SetLevel(itemLevel, skillLevel);
         // The level carries the speed percent times 100, so 10 slows by 0.1.
         m_speedModifier = -(itemLevel / 100f);
-        // With no armor value passed in, 0.4 is used; otherwise 0.25 is added to the value given.
-        Balance.CreatureArmor.PublishDebuff(m_character, Balance.CreatureArmor.HamstringDebuffKey, skillLevel > 0f ? skillLevel + 0.25f : 0.4f);
+        // With no armor value passed in, 0.4 is used; otherwise the value given is used.
+        Balance.CreatureArmor.PublishDebuff(m_character, Balance.CreatureArmor.HamstringDebuffKey, skillLevel > 0f ? skillLevel : 0.4f);
     }
 }
