@@ -502,7 +502,7 @@ namespace UI
         private bool TrySelectCurrentSuggestion()
         {
             int visible = GetVisibleSuggestionCount();
-            if (visible <= 0) return false;
+            if (visible <= 0 || !IsDropdownVisible) return false;
 
             _selectedSuggestionIndex = Mathf.Clamp(_selectedSuggestionIndex, 0, visible - 1);
 
