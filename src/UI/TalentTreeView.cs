@@ -301,7 +301,7 @@ namespace UI
             _previewKeep = null;
             foreach (var n in _nodes.Values)
             {
-                if (n.Preview == BuildPreviewMark.None) continue;
+                if (n.Preview == BuildPreviewMark.None && _marked) continue;
                 n.Preview = BuildPreviewMark.None;
                 Redraw(n);
             }
@@ -328,7 +328,7 @@ namespace UI
             _marked = false;
             foreach (var n in _nodes.Values)
             {
-                if (!n.Mark.HasValue) continue;
+                if (!n.Mark.HasValue && n.Inspected) continue;
                 n.Mark = null;
                 Redraw(n);
             }
