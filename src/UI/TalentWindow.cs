@@ -91,6 +91,11 @@ namespace UI
             // one.
             if (_view != null && _view.Root != null && _view.Root.transform.parent != UiRoot.Front)
             {
+                if (_view.Root.activeSelf)
+                {
+                    UiInputBlock.Pop(WindowOwner);
+                    UiWindowStack.Close(WindowOwner);
+                }
                 UnityEngine.Object.Destroy(_view.Root);
                 _view = null;
             }
