@@ -6,7 +6,7 @@ using Talents.Shared;
 
 namespace Talents.Hunter;
 
-// K2c, part 1: Double Shot + Triple Shot. When the local player looses a
+// Double Shot + Triple Shot. When the local player looses a
 // bow, crossbow or elemental-magic projectile, optionally fire one or two
 // extra shots angled off the original, each dealing a fraction of the damage.
 // The side projectiles are clones set up with a second Projectile.Setup()

@@ -6,7 +6,7 @@ using Core;
 
 namespace Talents.Hunter;
 
-// K2k implementation piece: ranged distance-scaled damage payoff via a
+// Hawk Eye: ranged distance-scaled damage payoff via a
 // ConditionalWeakTable of projectiles fired with the shooter's
 // ranged-distance bonus. When the projectile hits, the matching marker is
 // consumed and the travel distance from Projectile.m_startPoint to the hit

@@ -4,7 +4,7 @@ using Talents.Shared;
 
 namespace Talents.Hunter;
 
-// K2m: Hit and Run. When the local player's projectile attack triggers
+// Hit and Run. When the local player's projectile attack triggers
 // (Attack.OnAttackTrigger) with a bow, crossbow or elemental-magic weapon,
 // apply the hit-and-run movement-speed status effect.
 [HarmonyPatch(typeof(Attack), nameof(Attack.OnAttackTrigger))]

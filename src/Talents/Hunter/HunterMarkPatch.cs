@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Talents.Hunter;
 
-// K2b: Hunter's Mark. A bow or crossbow hit from a player whose ZDO carries
+// Hunter's Mark. A bow or crossbow hit from a player whose ZDO carries
 // the mark flag tags a non-player target with a status effect carrying the
 // payoff stamina. Any weapon-skill hit by the local player on a tagged
 // target then grants a stamina refund, gated by a 0.5 s lockout so a burst

@@ -6,7 +6,7 @@ using Talents.Shared;
 
 namespace Talents.Hunter;
 
-// K2a: Projectile Velocity. Scales the attack's projectile velocity range
+// Projectile Velocity. Scales the attack's projectile velocity range
 // by the talent value for the duration of FireProjectileBurst, then
 // restores the original values.
 [HarmonyPatch(typeof(Attack), nameof(Attack.FireProjectileBurst))]

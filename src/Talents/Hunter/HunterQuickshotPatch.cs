@@ -6,7 +6,7 @@ using Talents.Shared;
 
 namespace Talents.Hunter;
 
-// K2g: Quickshot. Holding the release key forces the archer to release
+// Quickshot. Holding the release key forces the archer to release
 // once the draw reaches full. Bow only. Applies the local-player runtime
 // gate so non-talent archers pay zero overhead.
 [HarmonyPatch(typeof(Player), nameof(Player.PlayerAttackInput))]

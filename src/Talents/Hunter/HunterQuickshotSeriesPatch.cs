@@ -5,7 +5,7 @@ using Talents.Shared;
 
 namespace Talents.Hunter;
 
-// K2g: flat-bonus counter paired with Quickshot. Every 4th hit on the same
+// Flat-bonus counter paired with Quickshot. Every 4th hit on the same
 // target with a bow or crossbow adds the Quickshot damage value as a hit
 // bonus.
 public static class HunterQuickshotSeriesPatch
