@@ -554,7 +554,7 @@ public static class BulwarkSwornShieldPatch
         var pos  = ally.transform.position;
         // Holds the nearest distance found so far. It starts at the 10 m limit, so only players
         // within 10 m can be chosen.
-        var best2 = 10f;   // max range 10m
+        var bestDistance = Effects.BulwarkSwornShieldEffect.Radius;
 
         foreach (var p in Player.GetAllPlayers())
         {
@@ -564,8 +564,8 @@ public static class BulwarkSwornShieldPatch
             if (s <= 0f || !Effects.BulwarkSwornShieldEffect.IsOpen(p)) continue;
             var d = Vector3.Distance(p.transform.position, pos);
             // A player at exactly the current best distance replaces the earlier one.
-            if (d > best2) continue;
-            best2 = d;
+            if (d > bestDistance) continue;
+            bestDistance = d;
             best  = p;
             share = s;
         }
