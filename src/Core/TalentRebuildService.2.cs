@@ -6,6 +6,8 @@ namespace Core
     /// <summary>Derives a player's TalentCache from TalentState.Ranks.</summary>
     public static class TalentRebuildService
     {
+        private static int _lastCacheVersion;
+
         /// <summary>Rebuild and push to the player's runtime, passive effect and ZDO.</summary>
         public static void Rebuild(TalentRuntime rt)
         {
@@ -20,8 +22,9 @@ namespace Core
             });
 
             rt.IsDirty = false;
-            // CacheVersion is bumped on every rebuild, so readers can detect a new cache.
-            rt.CacheVersion++;
+            // CacheVersion comes from one counter on every rebuild, so no two caches, not even two
+            // characters' caches, share it and readers can detect a new cache.
+            rt.CacheVersion = ++_lastCacheVersion;
             TalentPassivesService.SyncToPlayer(rt);
             ZdoSyncService.Sync(rt);
         }

@@ -6,6 +6,8 @@ namespace Core
 {
     public static class TalentRebuildService
     {
+        private static int _lastCacheVersion;
+
         public static void Rebuild(TalentRuntime rt)
         {
             if (rt?.Player == null) return;
@@ -13,8 +15,9 @@ namespace Core
             // Built from committed ranks only; staged ranks have no effect until ApplyDraft.
             rt.Cache = BuildCache(rt.State.Ranks.Keys, id => rt.State.Ranks.TryGetValue(id, out int r) ? r : 0);
             rt.IsDirty = false;
-            // Bumped on every rebuild so consumers can detect a new cache by comparing versions.
-            rt.CacheVersion++;
+            // Taken from one counter on every rebuild, so no two caches share a version, not even
+            // those of two characters, and consumers can detect a new cache by comparing versions.
+            rt.CacheVersion = ++_lastCacheVersion;
             
             // Must follow the cache assignment, since the sync reads rt.Cache.
             TalentPassivesService.SyncToPlayer(rt);

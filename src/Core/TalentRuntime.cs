@@ -52,7 +52,7 @@ namespace Core
             return fallback;
         }
         
-        // Generation of the cache; incremented on every rebuild so consumers
+        // Generation of the cache; a new number from one counter on every rebuild so consumers
         // can tell when the cache changed.
         public int CacheVersion { get; set; } = 0;
 

@@ -322,5 +322,12 @@ public class ValkyrieTests
         Assert.Equal(results[0][0] * 0.9775f, results[1][0], 3);
         Assert.Equal(results[0][1] * 1.025f, results[1][1], 2);
         Assert.Equal(new[] { 1f, 0f }, new[] { results[0][2], results[1][2] });
+        // The next character learns as many nodes but not the sneak mid: it crouches at the stock speed.
+        Player next = Kit.Player();
+        World.Learn("valkyrie.n_4280", "valkyrie.n_4326", "valkyrie.n_4281");
+        next.GetSkills().SetSkillLevel(Skills.SkillType.Sneak, 60f);
+        Crouch();
+        Assert.Equal(results[0][1], Walked(next, 50), 2);
+        Crouch();
     }
 }

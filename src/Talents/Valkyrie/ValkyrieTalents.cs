@@ -21,8 +21,8 @@ namespace Talents.Valkyrie
             // Node ids below belong to this sector. A node in another sector is named as
             // "sector.id", so "berserker.n_4454" and this sector's own n_4454 are different nodes.
             Core.TalentBucket bucket = Core.TalentBucket.ForSector("valkyrie", "main_wheel");
-            // Set before any node is added. None of the Add, Minor or Mid calls below sets a rank
-            // or tier of its own.
+            // Set before any node is added. The Add calls below set no rank or tier of their own;
+            // Minor and Mid calls set theirs (tier Minor or Mid, rank 1).
             bucket.DefaultRank(1).DefaultTier(Core.NodeTier.Keystone);
 
             // The ring a node is added to and its At position are set separately. For example,
